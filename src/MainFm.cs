@@ -73,6 +73,10 @@ namespace Evrinia.Update
 
         private void MainFm_Shown(object sender, EventArgs e)
         {
+            // 未取得更新源时 MainFm_Load 已退出程序
+            if(this.Config == null)
+                return;
+
             // 下载清单文件
             WebClient webClient = new WebClient();
             webClient.UseDefaultCredentials = true;
