@@ -337,7 +337,7 @@ namespace Evrinia.Update
         {
             try
             {
-                string BasePath = Path.GetFullPath(baseFolder).TrimEnd('\\') + @"\";
+                string BasePath = Path.GetFullPath(baseFolder.TrimEnd('\\') + @"\");
                 string TargetPath = Path.GetFullPath(baseFolder + @"\" + fullName);
                 return TargetPath.StartsWith(BasePath, StringComparison.OrdinalIgnoreCase);
             }
