@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
+using Evrinia.Update.Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -99,6 +103,57 @@ namespace Evrinia.Update.Tests
             MainFm Fm = new MainFm();
             Call(Fm, "MainFm_Shown", Fm, EventArgs.Empty);
             Assert.False(File.Exists("UpdateManifest.xml"));
+        }
+
+        [Fact]
+        public void ShownListsSourceFilesAndDownloadFetchesThem()
+        {
+            string Source = Path.Combine(TempDir, "source");
+            Directory.CreateDirectory(Path.Combine(Source, "UpdateTemplate", "sub"));
+            Directory.CreateDirectory(Path.Combine(Source, "ExtensionRepair"));
+            File.WriteAllText(Path.Combine(Source, "UpdateTemplate", "sub", "upd-a.txt"), "a");
+            File.WriteAllText(Path.Combine(Source, "UpdateTemplate", "upd-gone.txt"), "g");
+            File.WriteAllText(Path.Combine(Source, "ExtensionRepair", "upd-r.txt.Data"), "r");
+
+            TcpListener Probe = new TcpListener(IPAddress.Loopback, 0);
+            Probe.Start();
+            string Url = "http://127.0.0.1:" + ((IPEndPoint)Probe.LocalEndpoint).Port;
+            Probe.Stop();
+            HttpListener Listener = UpdateServer.Start(Source, Url + "/");
+            try
+            {
+                MainFm Fm = LoadedMainFm(Url);
+                Call(Fm, "MainFm_Shown", Fm, EventArgs.Empty);
+                Dictionary<string, EnFileDepict_View> Items = new Dictionary<string, EnFileDepict_View>();
+                foreach(EnFileDepict_View item in (List<EnFileDepict_View>)Get<DataGridView>(Fm, "ManifestFileGrid").DataSource)
+                {
+                    Assert.Equal("需要下载", item.StateStr);
+                    Items.Add(item.FullName, item);
+                }
+                Assert.Equal(3, Items.Count);
+
+                File.Delete(Path.Combine(Source, "UpdateTemplate", "upd-gone.txt"));
+                string Temp = Path.Combine(TempDir, "UpdateClientTemp");
+                Call(Fm, "Download", Temp);
+                Assert.Equal("已下载", Items[Path.Combine("sub", "upd-a.txt")].StateStr);
+                Assert.Equal("a", File.ReadAllText(Path.Combine(Temp, "sub", "upd-a.txt")));
+                Assert.Equal("已下载", Items["upd-r.txt"].StateStr);
+                Assert.Equal("r", File.ReadAllText(Path.Combine(Temp, "upd-r.txt")));
+                Assert.Equal("下载失败", Items["upd-gone.txt"].StateStr);
+            }
+            finally
+            {
+                Listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void OutsideFolderIsRefused()
+        {
+            MethodInfo IsInsideFolder = typeof(MainFm).GetMethod("IsInsideFolder", BindingFlags.Static | BindingFlags.NonPublic);
+            Assert.True((bool)IsInsideFolder.Invoke(null, new object[] { TempDir, "sub/a.txt" }));
+            Assert.False((bool)IsInsideFolder.Invoke(null, new object[] { TempDir, @"..\a.txt" }));
+            Assert.False((bool)IsInsideFolder.Invoke(null, new object[] { TempDir, "../" + Path.GetFileName(TempDir) + "x/a.txt" }));
         }
 
         [Fact]
