@@ -213,7 +213,6 @@ namespace Evrinia.Update.Tests
         {
             string Name = "slp" + Guid.NewGuid().ToString("N").Substring(0, 10);
             File.Copy("/bin/sleep", Name);
-            Process.Start("chmod", "+x " + Name).WaitForExit();
             Process Proc = Process.Start(Path.Combine(TempDir, Name), "60");
             try
             {
