@@ -281,7 +281,8 @@ namespace Evrinia.Update
                 }
                 catch(Exception error)
                 {
-                    // 回滚
+                    // 回滚: 有备份的文件恢复备份, 新增的文件删除
+                    string RollbackError = null;
                     for(int iRollback = iFile - 1; iRollback >= 0; iRollback --)
                     {
                         EnFileDepict_View ViewItem_ = SortedItems[iRollback];
@@ -292,13 +293,18 @@ namespace Evrinia.Update
 
                         try
                         {
-                            File.Copy(SourceFileName_, TargetFileName_, true);
+                            if(File.Exists(SourceFileName_))
+                                File.Copy(SourceFileName_, TargetFileName_, true);
+                            else
+                                File.Delete(TargetFileName_);
                         }
-                        catch
-                        {}
+                        catch(Exception rollbackError)
+                        {
+                            RollbackError += " " + ViewItem_.FullName + ": " + rollbackError.Message;
+                        }
                     }
 
-                    MessageBox.Show("覆盖文件失败，操作已回滚，错误信息: " + error.Message, "文件操作", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("覆盖文件失败，" + (RollbackError == null ? "操作已回滚" : "回滚失败:" + RollbackError) + "，错误信息: " + error.Message, "文件操作", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
             }
