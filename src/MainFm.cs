@@ -92,6 +92,10 @@ namespace Evrinia.Update
                 Application.Exit();
                 return;
             }
+            finally
+            {
+                webClient.Dispose();
+            }
 
             // 加载清单文件
             Application.DoEvents();
@@ -337,6 +341,7 @@ namespace Evrinia.Update
                     Application.DoEvents();
                 }
             }
+            webClient.Dispose();
         }
 
         private static bool IsInsideFolder(string baseFolder, string fullName)
