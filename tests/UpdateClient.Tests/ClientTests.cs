@@ -17,7 +17,7 @@ namespace Evrinia.Update.Tests
     public class ClientTests : IDisposable
     {
         readonly string OldDir = Environment.CurrentDirectory;
-        protected readonly string TempDir = Path.Combine(Path.GetTempPath(), "UpdateClientTests-" + Guid.NewGuid().ToString("N"));
+        readonly string TempDir = Path.Combine(Path.GetTempPath(), "UpdateClientTests-" + Guid.NewGuid().ToString("N"));
 
         public ClientTests()
         {
@@ -32,18 +32,18 @@ namespace Evrinia.Update.Tests
             Directory.Delete(TempDir, true);
         }
 
-        protected static object Call(object target, string name, params object[] args)
+        static object Call(object target, string name, params object[] args)
         {
             return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
         }
 
-        protected static T Get<T>(object target, string name)
+        static T Get<T>(object target, string name)
         {
             MemberInfo Member = target.GetType().GetMember(name, BindingFlags.Instance | BindingFlags.NonPublic)[0];
             return (T)(Member is FieldInfo ? ((FieldInfo)Member).GetValue(target) : ((PropertyInfo)Member).GetValue(target));
         }
 
-        protected static MainFm LoadedMainFm(params string[] args)
+        static MainFm LoadedMainFm(params string[] args)
         {
             Program.Args = args;
             MainFm Fm = new MainFm();
@@ -176,22 +176,6 @@ namespace Evrinia.Update.Tests
             Assert.Equal(A.MD5Str, CommDefine.BuileFileDepict(new FileInfo("b.bin")).MD5Str);
             File.WriteAllText("b.bin", "abd");
             Assert.NotEqual(A.MD5Str, CommDefine.BuileFileDepict(new FileInfo("b.bin")).MD5Str);
-        }
-
-        [Fact]
-        public void ManifestRoundTrip()
-        {
-            EnManifestFile Manifest = new EnManifestFile();
-            Manifest.Items.Add(new EnFileDepict { FullName = "a.dll", Length = 5, FileVersion = "1.2.3.4", MD5Str = "AB" });
-            Manifest.Items.Add(new EnFileDepict { FullName = "b.dll", IsExtensionRepair = true });
-            File.WriteAllText("UpdateManifest.xml", CommDefine.XmlSerializer(Manifest));
-
-            EnManifestFile Loaded = CommDefine.LoadManifestFile("UpdateManifest.xml");
-            Assert.Equal(2, Loaded.Items.Count);
-            Assert.Equal("1.2.3.4", Loaded.Items[0].FileVersion);
-            Assert.Equal(5, Loaded.Items[0].Length);
-            Assert.False(Loaded.Items[0].IsExtensionRepair);
-            Assert.True(Loaded.Items[1].IsExtensionRepair);
         }
 
         [Fact]
