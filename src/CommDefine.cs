@@ -47,7 +47,7 @@ namespace Evrinia.Update
         }
 
         // 生成文件描述: 文件名, 大小, 文件版本, MD5
-        public static EnFileDepict BuileFileDepict(FileInfo fileInfo)
+        public static EnFileDepict BuildFileDepict(FileInfo fileInfo)
         {
             EnFileDepict Value = new EnFileDepict();
             Value.FullName = fileInfo.Name;

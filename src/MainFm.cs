@@ -137,7 +137,7 @@ namespace Evrinia.Update
                 }
                 else
                 {
-                    EnFileDepict CurFileDepict = CommDefine.BuileFileDepict(CurFileInfo);
+                    EnFileDepict CurFileDepict = CommDefine.BuildFileDepict(CurFileInfo);
                     if(item.MD5Str == CurFileDepict.MD5Str && item.FileVersion == CurFileDepict.FileVersion)
                     {
                         Value.State = UpdateState.IsSame;
@@ -373,7 +373,7 @@ namespace Evrinia.Update
             FileInfo DownloadedFileInfo = new FileInfo(DownloadedFileName);
             if(DownloadedFileInfo.Exists)
             {
-                EnFileDepict Value = CommDefine.BuileFileDepict(DownloadedFileInfo);
+                EnFileDepict Value = CommDefine.BuildFileDepict(DownloadedFileInfo);
                 if(item.Value.MD5Str == Value.MD5Str && item.Value.FileVersion == Value.FileVersion)
                 {
                     item.State = UpdateState.DownloadSuccess;

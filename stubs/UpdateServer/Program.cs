@@ -77,7 +77,7 @@ namespace Evrinia.Update.Stubs
             root = Path.GetFullPath(root);
             foreach(string FileName in Directory.GetFiles(root, pattern, SearchOption.AllDirectories))
             {
-                EnFileDepict Item = CommDefine.BuileFileDepict(new FileInfo(FileName));
+                EnFileDepict Item = CommDefine.BuildFileDepict(new FileInfo(FileName));
                 Item.FullName = FileName.Substring(root.Length + 1);
                 if(isExtensionRepair)
                     Item.FullName = Item.FullName.Substring(0, Item.FullName.Length - ".Data".Length);

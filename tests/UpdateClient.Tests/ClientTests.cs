@@ -169,13 +169,13 @@ namespace Evrinia.Update.Tests
         {
             File.WriteAllText("a.bin", "abc");
             File.WriteAllText("b.bin", "abc");
-            EnFileDepict A = CommDefine.BuileFileDepict(new FileInfo("a.bin"));
+            EnFileDepict A = CommDefine.BuildFileDepict(new FileInfo("a.bin"));
             Assert.Equal("a.bin", A.FullName);
             Assert.Equal(3, A.Length);
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", A.MD5Str.ToUpperInvariant());
-            Assert.Equal(A.MD5Str, CommDefine.BuileFileDepict(new FileInfo("b.bin")).MD5Str);
+            Assert.Equal(A.MD5Str, CommDefine.BuildFileDepict(new FileInfo("b.bin")).MD5Str);
             File.WriteAllText("b.bin", "abd");
-            Assert.NotEqual(A.MD5Str, CommDefine.BuileFileDepict(new FileInfo("b.bin")).MD5Str);
+            Assert.NotEqual(A.MD5Str, CommDefine.BuildFileDepict(new FileInfo("b.bin")).MD5Str);
         }
 
         [Fact]
