@@ -397,7 +397,7 @@ namespace Evrinia.Update
                 }
             }
 
-            string UrlStr = this.Config.Url.ToString() + @"/";
+            string UrlStr = this.Config.Url + @"/";
             if(item.Value.IsExtensionRepair)
                 UrlStr += "ExtensionRepair" + @"/" + item.FullName + ".Data";
             else
